@@ -1,6 +1,5 @@
 using Torritix.Tuning.Common.Applications.Interfaces;
 using Torritix.Tuning.SQLSvr.Applications.Common.DataModels;
-using Torritix.Tuning.SQLSvr.Applications.Common.Resources;
 using Torritix.Tuning.SQLSvr.Applications.Common.ViewModels;
 using Torritix.Tuning.SQLSvr.ConnectionPoolWrapper;
 using System;

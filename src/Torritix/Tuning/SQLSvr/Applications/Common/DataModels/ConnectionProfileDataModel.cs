@@ -94,7 +94,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
             // by the setter only serves to raise the change.
             get
             {
-                if (FConnProfile.AuthMode != SQLSvrAuthMode.SQLSvrAuth) return false;
+                if (FConnProfile.AuthMode != SQLSvrAuthMode.SQLSvr) return false;
                 else
                 return true;
             }
@@ -186,7 +186,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
                     FConnProfile.AuthMode = value;
                     // Keeps IsSQLSvrLogin in step with the new mode and raises its change when it
                     // flips.
-                    IsSQLSvrLogin = (FConnProfile.AuthMode == SQLSvrAuthMode.SQLSvrAuth);
+                    IsSQLSvrLogin = (FConnProfile.AuthMode == SQLSvrAuthMode.SQLSvr);
                     RaisePropertyChanged(C_Authentication);
                     RaisePropertyChanged(C_DisplayAuthentication);
                 }
@@ -201,9 +201,9 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
             {
                 switch (FConnProfile.AuthMode)
                 {
-                    case SQLSvrAuthMode.SQLSvrAuth:
+                    case SQLSvrAuthMode.SQLSvr:
                         return C_Authentication_SQLSvr;
-                    case SQLSvrAuthMode.WindowsAuth:
+                    case SQLSvrAuthMode.Windows:
                         return C_Authentication_Windows;
                     default:
                         return string.Empty;

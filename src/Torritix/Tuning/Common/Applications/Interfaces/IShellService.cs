@@ -1,0 +1,10 @@
+namespace Torritix.Tuning.Common.Applications.Interfaces
+{
+    /// <summary>
+    /// The host program's main window.
+    /// </summary>
+    public interface IShellService
+    {
+        object ShellView { get; }
+    }
+}

@@ -2,7 +2,7 @@
 // System.Data.SqlClient (PRELOGIN without encryption, LOGIN7 checked against its configuration,
 // SQL batches of the statements the library sends) and answers the SQL Server Browser request on
 // UDP 1434. It listens on the loopback addresses only.
-// Usage: mono SqlServerStandIn.exe [--port 1433] [--config standin.conf]
+// Usage: mono SqlServerStandIn.exe [--port 1433] [--config standin.conf] [--browser-port 1434, 0 for none]
 using System;
 using System.IO;
 using System.Net;
@@ -14,17 +14,16 @@ namespace SqlServerStandIn
 {
     public static class Program
     {
-        private const int C_BrowserPort = 1434;
-
         public static int Main(string[] aArgs)
         {
-            int lPort = 1433;
+            int lPort = 1433, lBrowserPort = 1434;
             string lConfigPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "standin.conf");
             for (int i = 0; i + 1 < aArgs.Length; i += 2)
             {
                 if (aArgs[i] == "--port") lPort = int.Parse(aArgs[i + 1]);
                 else if (aArgs[i] == "--config") lConfigPath = aArgs[i + 1];
-                else { Console.Error.WriteLine("usage: SqlServerStandIn.exe [--port N] [--config FILE]"); return 2; }
+                else if (aArgs[i] == "--browser-port") lBrowserPort = int.Parse(aArgs[i + 1]);
+                else { Console.Error.WriteLine("usage: SqlServerStandIn.exe [--port N] [--config FILE] [--browser-port N]"); return 2; }
             }
             Config lConfig = Config.Load(lConfigPath);
 
@@ -43,7 +42,8 @@ namespace SqlServerStandIn
                 }
                 try
                 {
-                    UdpClient lBrowser = new UdpClient(new IPEndPoint(lAddress, C_BrowserPort));
+                    if (lBrowserPort == 0) continue;
+                    UdpClient lBrowser = new UdpClient(new IPEndPoint(lAddress, lBrowserPort));
                     new Thread(() => AnswerBrowser(lBrowser, lConfig, lPort)) { IsBackground = true }.Start();
                 }
                 catch (SocketException ex)

@@ -33,8 +33,8 @@ namespace Torritix.Tests
 
         private void Start(int aPort, string aConfig)
         {
-            ProcessStartInfo lStart = new ProcessStartInfo("mono", string.Format("\"{0}\" --port {1} --config \"{2}\"",
-                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SqlServerStandIn.exe"), aPort, aConfig));
+            ProcessStartInfo lStart = new ProcessStartInfo("mono", string.Format("\"{0}\" --port {1} --config \"{2}\" --browser-port {3}",
+                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SqlServerStandIn.exe"), aPort, aConfig, aPort == 1433 ? 1434 : 0));
             lStart.UseShellExecute = false;
             lStart.RedirectStandardOutput = true;
             Process lServer = Process.Start(lStart);

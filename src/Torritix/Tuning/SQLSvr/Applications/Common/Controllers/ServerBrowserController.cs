@@ -191,7 +191,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
                 int iPositon = 0;
                 try
                 {
-                    iPositon = strDomain.LastIndexOf('\\');
+                    iPositon = Math.Max(strDomain.LastIndexOf('\\'), 0);
                 }
                 catch
                 {
@@ -259,7 +259,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
                     FConnectionServerBrowserViewMode.Value.ServerBrowserDataModels[i].IsVisible = false;
                 FConnectionServerBrowserViewMode.Value.UpdateVisibleRowsCount();
             }
-            FConnectionServerBrowserViewMode.Value.ActiveSerives = rcCommon.ServerBrowserRowCountLableText + FConnectionServerBrowserViewMode.Value.VisibleRowCount.ToString();
+            FConnectionServerBrowserViewMode.Value.ActiveSerives = string.Format(rcCommon.ServerBrowserRowCountLableText, FConnectionServerBrowserViewMode.Value.VisibleRowCount);
         }
         private void SetFilterText()
         {
@@ -382,13 +382,12 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
         }
         #endregion
         /// <summary>
-        /// Both a null or empty domain and the no-filter text mean "all domains". The compare
-        /// uppercases its input, so it only matches if ServerBrowserNoFilterText is itself upper
-        /// case.
+        /// Both a null or empty domain and the no-filter text mean "all domains". The no-filter
+        /// text is matched without regard to case.
         /// </summary>
         private bool StringIsNullOrAll(string aStr)
         {
-            if (!string.IsNullOrEmpty(aStr) && aStr.ToUpper() != rcCommon.ServerBrowserNoFilterText)
+            if (!string.IsNullOrEmpty(aStr) && !string.Equals(aStr, rcCommon.ServerBrowserNoFilterText, StringComparison.OrdinalIgnoreCase))
                 return false;
             else
                 return true;
@@ -555,7 +554,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
                 FConnectionServerBrowserViewMode.Value.ProgressBarValue = 0;
             else
                 FConnectionServerBrowserViewMode.Value.ProgressBarValue += 5;
-            FConnectionServerBrowserViewMode.Value.ActiveSerives = rcCommon.ServerBrowserRowCountLableText + FConnectionServerBrowserViewMode.Value.VisibleRowCount.ToString();
+            FConnectionServerBrowserViewMode.Value.ActiveSerives = string.Format(rcCommon.ServerBrowserRowCountLableText, FConnectionServerBrowserViewMode.Value.VisibleRowCount);
         }
 
         void ticker_Elapsed(object sender, ElapsedEventArgs e)
@@ -713,7 +712,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
                 this.FConnectionServerBrowserViewMode.Value.ActiveSerivesVisible = true;
             }
             FConnectionServerBrowserViewMode.Value.UpdateVisibleRowsCount();
-            FConnectionServerBrowserViewMode.Value.ActiveSerives = rcCommon.ServerBrowserRowCountLableText + FConnectionServerBrowserViewMode.Value.VisibleRowCount.ToString();
+            FConnectionServerBrowserViewMode.Value.ActiveSerives = string.Format(rcCommon.ServerBrowserRowCountLableText, FConnectionServerBrowserViewMode.Value.VisibleRowCount);
         }
         
         #region PublicMethod

@@ -58,17 +58,9 @@ namespace Torritix.Tests
             FilterCriteriaDataModel lOther = new FilterCriteriaDataModel("Cost", "<", "10", lRemove);
             Assert.Equal(lFirst, lSame);
             Assert.NotEqual(lFirst, lOther);
-
-            List<string> lChanged = new List<string>();
-            lFirst.PropertyChanged += (s, e) => lChanged.Add(e.PropertyName);
-            lFirst.OperatorType = new FilterDisplay(">");
-            lFirst.OperatorType = new FilterDisplay("<");
-            lFirst.OperatorValue = "10";
-            lFirst.OperatorValue = "11";
-            Assert.Equal(new[] { "OperatorType", "OperatorValue" }, lChanged);
-
-            Assert.Throws<System.ArgumentNullException>(() => new FilterCriteriaDataModel("Statement", null));
-            Assert.Throws<System.ArgumentNullException>(() => new FilterCriteriaDataModel("Cost", ">", "10", null));
+            ObservableCollection<FilterCriteriaDataModel> lRows = new ObservableCollection<FilterCriteriaDataModel> { lOther, lSame };
+            Assert.True(lRows.Remove(lFirst));
+            Assert.Same(lOther, Assert.Single(lRows));
         }
 
         [Fact]

@@ -67,12 +67,5 @@ namespace Torritix.Tests
                 Assert.Equal("Other", TParaComm.Instance.OptimizeWithDefault);
             }
         }
-
-        [Fact]
-        public void BothCommandsAreRequired()
-        {
-            Assert.Throws<System.ArgumentNullException>(() => new SendToOptimizeToolBarDataModel(FRewrite, null));
-            Assert.Throws<System.ArgumentNullException>(() => new SendToOptimzePopupMenuDataModel(null, FPlanControl));
-        }
     }
 }

@@ -196,10 +196,9 @@ namespace Torritix.Tuning.SQLSvr.ConnectionPoolWrapper
             lock (FLock)
             {
                 DataTable lStore = LoadStore();
-                DataRow lRow = FindRow(lStore, aProfile.ProfileString);
+                DataRow lRow = FindSavedRow(lStore, aProfile);
                 if (lRow == null)
                 {
-                    aProfile.ErrorMessage = "The connection profile is not saved: " + aProfile.ProfileString;
                     return FAILED;
                 }
                 lStore.Rows.Remove(lRow);
@@ -225,10 +224,9 @@ namespace Torritix.Tuning.SQLSvr.ConnectionPoolWrapper
             lock (FLock)
             {
                 DataTable lStore = LoadStore();
-                DataRow lRow = FindRow(lStore, aProfile.ProfileString);
+                DataRow lRow = FindSavedRow(lStore, aProfile);
                 if (lRow == null)
                 {
-                    aProfile.ErrorMessage = "The connection profile is not saved: " + aProfile.ProfileString;
                     return FAILED;
                 }
                 string lPassword = aProfile.Pin;
@@ -345,6 +343,19 @@ namespace Torritix.Tuning.SQLSvr.ConnectionPoolWrapper
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(StorePath)));
             aTable.WriteXml(StorePath, XmlWriteMode.WriteSchema);
+        }
+
+        /// <summary>
+        /// The profile's row in the store; when there is none, the profile's ErrorMessage says so.
+        /// </summary>
+        private static DataRow FindSavedRow(DataTable aStore, ConnectionProfile aProfile)
+        {
+            DataRow lRow = FindRow(aStore, aProfile.ProfileString);
+            if (lRow == null)
+            {
+                aProfile.ErrorMessage = "The connection profile is not saved: " + aProfile.ProfileString;
+            }
+            return lRow;
         }
 
         private static DataRow FindRow(DataTable aTable, string aProfileString)

@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.Linq;
 using System.Threading;
@@ -150,12 +151,24 @@ namespace Torritix.Example
     {
         private bool FClosed;
 
+        /// <summary>
+        /// A refresh started a search whose thread has not shown the progress bar yet.
+        /// </summary>
+        private volatile bool FSearchStarting;
+
         public void CloseDialog() { FClosed = true; }
+
+        private void Model_PropertyChanged(object aSender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "ProgressBarVisible") FSearchStarting = false;
+        }
 
         public void ShowDialog(object aOwner)
         {
             FClosed = false;
             object vm = DataContext;
+            ((INotifyPropertyChanged)vm).PropertyChanged -= Model_PropertyChanged;
+            ((INotifyPropertyChanged)vm).PropertyChanged += Model_PropertyChanged;
             Ui.Dialog("browser", "wait | refresh | name TEXT | filter | pick N | select | close", () =>
             {
                 Console.WriteLine("  [{0}] {1}  domain: {2}  IP: {3}  name filter: {4}  {5}", Ui.Get(vm, "RefleshBtnCaption"), Ui.Get(vm, "StatusBarValue"),
@@ -173,14 +186,23 @@ namespace Torritix.Example
                     case "wait":
                         return Ui.Released(() =>
                         {
-                            while (!Equals(Ui.Get(vm, "StatusBarValue"), "Complete") || (bool)Ui.Get(vm, "ProgressBarVisible")) Thread.Sleep(100);
+                            while (FSearchStarting || !Equals(Ui.Get(vm, "StatusBarValue"), "Complete") || (bool)Ui.Get(vm, "ProgressBarVisible")) Thread.Sleep(100);
                             return true;
                         });
-                    case "refresh": Ui.Run(vm, "RefleshServerBrowserCommand"); return true;
+                    case "refresh":
+                        // Refresh leaves the caption as it is when it starts a search, and turns
+                        // Abort back into Refresh when it stops one.
+                        object lCaption = Ui.Get(vm, "RefleshBtnCaption");
+                        Ui.Run(vm, "RefleshServerBrowserCommand");
+                        FSearchStarting = Equals(lCaption, Ui.Get(vm, "RefleshBtnCaption"));
+                        return true;
                     case "name": Ui.Set(vm, "NameFilter", w.Length > 1 ? w[1] : ""); return true;
                     case "filter": Ui.Run(vm, "CriteriaClickCommand"); return true;
                     case "pick": Ui.Set(vm, "SelectedServer", Ui.Item(vm, "VisibleServerBrowserDataModels", w[1])); return true;
-                    case "select": Ui.Run(vm, "UpdateConnectionProfilerCommand"); return true;
+                    case "select":
+                        if ((bool)Ui.Get(vm, "SelectBtnActive")) Ui.Run(vm, "UpdateConnectionProfilerCommand");
+                        else Console.WriteLine("  (that button is disabled)");
+                        return true;
                     case "close": FClosed = true; return true;
                     default: return false;
                 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Security.Principal;
 using Torritix.Tuning.SQLSvr.Applications.Common.Controllers;
@@ -36,8 +37,11 @@ namespace Torritix.Tests
                     Assert.Equal(new[] { SQLSvrAuthMode.Windows, SQLSvrAuthMode.SQLSvr }, detail.ConnProfileAuthCollection.ToArray());
                     Assert.False(manager.ConnectCommand.CanExecute(null));
 
+                    List<string> lChanged = new List<string>();
+                    detail.CurrentConnProfile.PropertyChanged += (s, e) => lChanged.Add(e.PropertyName);
                     detail.CurrentConnProfile.Authentication = SQLSvrAuthMode.SQLSvr;
                     Assert.True(detail.CurrentConnProfile.IsSQLSvrLogin);
+                    Assert.Contains("IsSQLSvrLogin", lChanged);
                     detail.CurrentConnProfile.Server = "srv";
                     Assert.False(manager.ConnectCommand.CanExecute(null));
                     detail.CurrentConnProfile.Login = "sa";

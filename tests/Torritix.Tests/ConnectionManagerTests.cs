@@ -202,7 +202,7 @@ namespace Torritix.Tests
         private const int DONE = 0;
 
         [Fact]
-        public void SavePasswordKeepsOrDropsThePasswordOfTheDisplayedProfile()
+        public void SavePasswordKeepsOrDropsThePasswordOfTheProfileItIsSetOn()
         {
             using (TestHost lHost = new TestHost())
             {
@@ -222,6 +222,16 @@ namespace Torritix.Tests
                     Assert.Equal("", TConnectionManager.GetPassword(Tuner));
                     Assert.False(detail.CurrentConnProfile.SavePwd);
                     Assert.Empty(lHost.Messages.Errors);
+                });
+                ConnectionDetailTests.InDetailPane(lHost, (manager, detail) =>
+                {
+                    Connect(manager, detail, "localhost", "tuner", "Tun3r!Pass");
+                    Connect(manager, detail, "localhost", "analyst", "Analy5t!Pass");
+                    ConnectionProfileDataModel lTuner = manager.ConnProfileCollection.Single(p => p.Login == "tuner");
+                    Assert.NotSame(lTuner, manager.DisplayedConnProfile);
+                    lTuner.SavePwd = true;
+                    Assert.Equal("Tun3r!Pass", TConnectionManager.GetPassword(Tuner));
+                    Assert.False(manager.DisplayedConnProfile.SavePwd);
                 });
             }
         }

@@ -100,8 +100,8 @@ namespace Quest.Tuning.SQLSvr.Applications.Common.Controllers
             {
                 string lErrorMsg = "";
                 List<string> lDBNames = GetDatabaseList(ref lErrorMsg);
-                // Only non-empty results are cached, so a failed or empty fetch is retried on the
-                // next request.
+                // Only non-empty results read without error are cached, so a failed or empty fetch
+                // is retried on the next request.
                 if (lDBNames.Count > 0)
                 {
                     ///Add the database lists to the current window
@@ -110,7 +110,8 @@ namespace Quest.Tuning.SQLSvr.Applications.Common.Controllers
                     {
                         FConnectionDetailViewModel.Value.CurrentConnProfile.ContainDatabaseList.Add(lDBName);
                     }
-                    DBLists.Add(lCurDBServerKey, lDBNames);
+                    if (lErrorMsg == "")
+                        DBLists.Add(lCurDBServerKey, lDBNames);
                 }
 
                 //Process Error Message

@@ -161,9 +161,7 @@ namespace Quest.Tuning.SQLSvr.Applications.Common.Controllers
         {                     
             FConnectionManagerViewModel.Value.IsWorking = true;
             ConnectionProfileDataModel newConnProfile = FConnnecitonDetailController.Value.GetDetailCurrentConnProfileDataModel();
-            // newConnProfile is dereferenced here, before the null check below, so a null result
-            // fails on this line and never reaches the early return.
-            ConnectionProfile rwConnProfile = newConnProfile.ConnProfile;
+            ConnectionProfile rwConnProfile = newConnProfile != null ? newConnProfile.ConnProfile : null;
             bool newOrModifyResult = false;
             if (newConnProfile != null)
             {
@@ -181,6 +179,7 @@ namespace Quest.Tuning.SQLSvr.Applications.Common.Controllers
             }
             else
             {
+                FConnectionManagerViewModel.Value.IsWorking = false;
                 return;
             }
             if (newOrModifyResult)
@@ -207,8 +206,8 @@ namespace Quest.Tuning.SQLSvr.Applications.Common.Controllers
                                             
                 UpdateLookupEditorLayout();                
             }
-            // IsWorking is cleared on both the success and the error path. The null branch returns
-            // before this line, and so does any exception thrown above.
+            // IsWorking is cleared on both the success and the error path; the null branch clears
+            // it before it returns. Any exception thrown above leaves it set.
             FConnectionManagerViewModel.Value.IsWorking = false;
         }
 
@@ -312,9 +311,10 @@ namespace Quest.Tuning.SQLSvr.Applications.Common.Controllers
                 }
                 else
                 {
-                    // When no privilege data comes back, the grid flag on the displayed profile is
-                    // turned off directly, and the controller-level flag keeps its old value.
+                    // When no privilege data comes back, the grid flag on the displayed profile and
+                    // the controller-level flag are both turned off.
                     FConnectionManagerViewModel.Value.DisplayedConnProfile.PrivilegesDateMode.ShowPrivGridAndSpliterEvenIsSysAdmin = false;
+                    FShowPrivGridAndSpliterEvenIsSysAdmin = false;
                     return;
                 }
             }
@@ -720,9 +720,9 @@ namespace Quest.Tuning.SQLSvr.Applications.Common.Controllers
         }                
         void ConnProfileDataModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // The displayed profile is copied into rwConnectionProfile, not the profile of the row
-            // that raised the event. ModifyConnection may rewrite this copy and FDTProfile.
-            ConnectionProfile rwConnectionProfile = new ConnectionProfile (FConnectionManagerViewModel.Value.DisplayedConnProfile.ConnProfile);  
+            // The profile of the row that raised the event is copied into rwConnectionProfile.
+            // ModifyConnection may rewrite this copy and FDTProfile.
+            ConnectionProfile rwConnectionProfile = new ConnectionProfile (((ConnectionProfileDataModel)sender).ConnProfile);  
            
             if (e.PropertyName == "SavePwd")
             {                

@@ -16,8 +16,8 @@ namespace Quest.Tuning.SQLSvr.Applications.Common.DataModels
 		/// </summary>
 		private const string C_IsSQLSvrLogin = "IsSQLSvrLogin";
 		/// <summary>
-		/// Only this field is written by the IsSQLSvrLogin setter; the getter reads the profile's
-		/// AuthMode instead.
+		/// Set from the profile's AuthMode by the constructors and written by the IsSQLSvrLogin
+		/// setter; the getter reads the profile's AuthMode instead.
 		/// </summary>
 		private bool FIsSQLSvrLogin = true;
 		private const string C_ConnProfile = "ConnProfile";
@@ -308,6 +308,7 @@ namespace Quest.Tuning.SQLSvr.Applications.Common.DataModels
 			: this()
 		{
 			this.FConnProfile = aProfile;
+			this.FIsSQLSvrLogin = aProfile.AuthMode == SQLSvrAuthMode.SQLSvrAuth;
 		}
 
 		/// <summary>
@@ -323,6 +324,7 @@ namespace Quest.Tuning.SQLSvr.Applications.Common.DataModels
 			this.FConnProfile = new ConnectionProfile();
 			this.FConnProfile.ServerName = aServer;
 			this.FConnProfile.LoginName = aLogin;
+			this.FIsSQLSvrLogin = this.FConnProfile.AuthMode == SQLSvrAuthMode.SQLSvrAuth;
 		}
 
 

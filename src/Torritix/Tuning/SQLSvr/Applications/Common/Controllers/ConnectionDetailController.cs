@@ -93,20 +93,21 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
 
             string lTmpErrorMsg = "";
             List<string> lDBList = this.GetDatabaseList(ref lTmpErrorMsg);
-            // An empty result is not cached, so a failed or empty lookup is tried again on the
-            // next request. Only a non-empty list is stored.
+            // An empty or failed result is not cached, so the lookup is tried again on the next
+            // request. Only a non-empty list read without error is stored.
             if (lDBList.Count > 0)
             {
                 foreach (string lTmpDB in lDBList)
                 {
                     this.FConnectionDetailViewModel.Value.CurrentConnProfile.ContainDatabaseList.Add(lTmpDB);
                 }
-                DBLists.Add(lTmpKey, lDBList);
+                if (lTmpErrorMsg == "")
+                    DBLists.Add(lTmpKey, lDBList);
             }
             
 
-            // An error message is set only by the catch block in GetDatabaseList, and in that case
-            // the list is empty.
+            // An error message is set only by the catch block in GetDatabaseList; the names read
+            // before the failure are still shown.
             if (lTmpErrorMsg != "")
             {
                 FShowMessageSerive.Value.ShowError(this.FConnectionManagerView, "Error", lTmpErrorMsg); 

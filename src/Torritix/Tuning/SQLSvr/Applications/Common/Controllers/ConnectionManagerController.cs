@@ -182,7 +182,7 @@ namespace  Torritix.Tuning.SQLSvr.Applications.Common.Controllers
             FConnectionManagerViewModel.Value.IsWorking = true;
 
             ConnectionProfileDataModel profileDaModel = FConnnecitonDetailController.Value.GetDetailCurrentConnProfileDataModel();
-            ConnectionProfile profile = profileDaModel.ConnProfile;
+            ConnectionProfile profile = profileDaModel != null ? profileDaModel.ConnProfile : null;
             bool IsRefresh = false;
             if (profileDaModel != null)
             {
@@ -198,6 +198,7 @@ namespace  Torritix.Tuning.SQLSvr.Applications.Common.Controllers
             }
             else
             {
+                FConnectionManagerViewModel.Value.IsWorking = false;
                 return;
             }
 
@@ -321,9 +322,10 @@ namespace  Torritix.Tuning.SQLSvr.Applications.Common.Controllers
                 }
                 else
                 {
-                    // With no privilege data, the model's flag is cleared directly. The field
-                    // FShowPrivGridAndSpliterEvenIsSysAdmin keeps its previous value.
+                    // With no privilege data, the model's flag and the field
+                    // FShowPrivGridAndSpliterEvenIsSysAdmin are both cleared.
                     FConnectionManagerViewModel.Value.DisplayedConnProfile.PrivilegesDateMode.ShowPrivGridAndSpliterEvenIsSysAdmin = false;
+                    FShowPrivGridAndSpliterEvenIsSysAdmin = false;
                 }
             }
             else
@@ -731,9 +733,9 @@ namespace  Torritix.Tuning.SQLSvr.Applications.Common.Controllers
 
         private void ConnProfileDataModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // The copy is taken from the displayed profile, not from the sender. ModifyConnection
+            // The copy is taken from the sender, the row whose property changed. ModifyConnection
             // can change it through ref, and can also replace FDTProfile.
-            ConnectionProfile changedConnProfile = new ConnectionProfile(FConnectionManagerViewModel.Value.DisplayedConnProfile.ConnProfile);
+            ConnectionProfile changedConnProfile = new ConnectionProfile(((ConnectionProfileDataModel)sender).ConnProfile);
             if (e.PropertyName == "SavePwd")
             {
                 //modify connection profile

@@ -90,8 +90,8 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
 
         public bool IsSQLSvrLogin
         {
-            // The getter reads the profile's auth mode, not the backing field, so the value stored
-            // by the setter only serves to raise the change.
+            // The getter reads the profile's auth mode, not the backing field; the field starts
+            // from the profile's mode and serves only to raise the change.
             get
             {
                 if (FConnProfile.AuthMode != SQLSvrAuthMode.SQLSvr) return false;
@@ -276,7 +276,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
         public ConnectionProfileDataModel(ConnectionProfile aProfile): this()
         {
             FConnProfile = aProfile;
-         
+            FIsSQLSvrLogin = aProfile.AuthMode == SQLSvrAuthMode.SQLSvr;
         }
         /// <summary>
         /// COnstructor
@@ -288,7 +288,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
             FConnProfile = new ConnectionProfile();
             FConnProfile.ServerName = aServer;
             FConnProfile.LoginName = aLogin;
-
+            FIsSQLSvrLogin = FConnProfile.AuthMode == SQLSvrAuthMode.SQLSvr;
         }
 
         /// <summary>

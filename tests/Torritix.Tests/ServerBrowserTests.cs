@@ -1,9 +1,11 @@
 using System;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using Torritix.Tuning.SQLSvr.Applications.Common;
+using Torritix.Tuning.SQLSvr.Applications.Common.DataModels;
 using Torritix.Tuning.SQLSvr.Applications.Common.ViewModels;
 using Xunit;
 
@@ -97,7 +99,7 @@ namespace Torritix.Tests
                     {
                         Assert.Equal("None", browser.DomainName);
                         Assert.Equal("None", browser.IPAddressRange);
-                        Assert.Equal(new[] { "localhost", "ARCHIVE-SQL" }, browser.ServerBrowserDataModels.Select(s => s.ServerName));
+                        Assert.Equal(new[] { "ARCHIVE-SQL", "localhost" }, browser.ServerBrowserDataModels.Select(s => s.ServerName));
                         Assert.Equal(new[] { "localhost" }, Visible(browser));
                         Assert.Equal("1 rows", browser.ActiveSerives);
                         Assert.Equal("127.0.0.1", browser.VisibleServerBrowserDataModels[0].IPAddress);
@@ -187,6 +189,11 @@ namespace Torritix.Tests
                         Assert.Empty(Visible(browser));
                         browser.NameFilter = "";
                         Assert.Equal("1 rows", browser.ActiveSerives);
+
+                        ServerBrowserDataModel lNew = new ServerBrowserDataModel { ServerName = "NEW-SQL", IsVisible = true };
+                        browser.ServerBrowserDataModels = new ObservableCollection<ServerBrowserDataModel> { lNew };
+                        browser.UpdateVisibleRowsCount();
+                        Assert.Equal(new[] { "NEW-SQL" }, Visible(browser));
                     }
                 });
             }

@@ -47,21 +47,11 @@ namespace Quest.Tuning.SQLSvr.Applications.Common.Controllers
 		public ServerFilterController(CompositionContainer aContainer)
 		{
 			this.FContainer = aContainer;
-			// The export is fetched once here and released in the finalizer, so the view model
-			// lives as long as this controller.
+			// The export is fetched once here and released when ShowDialog's dialog has closed.
 			this.FServerFilterViewModel = FContainer.GetExport<ServerFilterViewModel>();
 			// The dialog's update command is wired at construction, so it exists before ShowDialog
 			// is ever called.
 			this.FServerFilterViewModel.Value.UpdateServerBrowserCommand = new DelegateCommand(UpdateServerBrowserCriteria);
-		}
-
-		/// <summary>
-		/// Destructor for this instance.
-		/// </summary>
-		~ServerFilterController()
-		{
-			this.FContainer.ReleaseExport<ServerFilterViewModel>(FServerFilterViewModel);
-			this.FServerFilterViewModel = null;
 		}
 
 		#endregion
@@ -135,6 +125,10 @@ namespace Quest.Tuning.SQLSvr.Applications.Common.Controllers
 			{
 				vView.ShowDialog(aOwner);
 			}
+
+			// The dialog has closed: hand the export back to the container on the caller's thread.
+			this.FContainer.ReleaseExport<ServerFilterViewModel>(FServerFilterViewModel);
+			this.FServerFilterViewModel = null;
 		}
 
 		#endregion

@@ -143,12 +143,11 @@ namespace Quest.Tuning.SQLSvr.Applications.Common.DataModels
 
        #endregion
         /// <summary>
-        /// Hashing stays identity-based while Equals compares the wrapped criteria, so two equal
-        /// models can hash differently; hashed collections will not treat them as the same key.
+        /// Hashes the wrapped criteria, as Equals compares them.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return FilterCritera.GetHashCode();
         }
         /// <summary>
         /// Equal when the other object is a FilterCriteriaDataModel whose FilterCriteria equals

@@ -174,6 +174,14 @@ namespace Quest.Tuning.SQLSvr.Applications.Common.DataModels
 		}
 
 		/// <summary>
+		/// Hashes the IP address, as Equals compares it.
+		/// </summary>
+		public override int GetHashCode()
+		{
+			return this.IPAddress == null ? 0 : this.IPAddress.GetHashCode();
+		}
+
+		/// <summary>
 		/// DomainName and IsVisible are not copied, so a clone starts with a null domain and is not
 		/// visible.
 		/// </summary>

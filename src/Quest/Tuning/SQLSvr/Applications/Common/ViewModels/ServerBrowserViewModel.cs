@@ -411,8 +411,13 @@ namespace Quest.Tuning.SQLSvr.Applications.Common.ViewModels
         /// </summary>
         public void UpdateVisibleRowsCount()
         {
-            // Only rows still in the full list are checked, so a row dropped from the full list
-            // stays in the visible list.
+            // Rows dropped from the full list are removed first; then the rows of the full list
+            // are checked.
+            for (int i = FVisibleServerBrowserDataModels.Count - 1; i >= 0; i--)
+            {
+                if (!FServerBrowserDataModels.Any(s => ReferenceEquals(s, FVisibleServerBrowserDataModels[i])))
+                    FVisibleServerBrowserDataModels.RemoveAt(i);
+            }
             foreach (ServerBrowserDataModel serverinfo in FServerBrowserDataModels)
             {
                 if (serverinfo.IsVisible == true)

@@ -94,9 +94,13 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
             filterController.ServerFilterViewModel.DomainName = GetBrowServerDomainName();
             filterController.ServerFilterViewModel.DomainNameList.Clear();
             filterController.ServerFilterViewModel.DomainNameList.Add(rcCommon.ServerBrowserNoFilterText);
-            foreach (string item in FDomainList)
+            // FDomainList is null until the domain list thread has filled it.
+            if (FDomainList != null)
             {
-                filterController.ServerFilterViewModel.DomainNameList.Add(item);
+                foreach (string item in FDomainList)
+                {
+                    filterController.ServerFilterViewModel.DomainNameList.Add(item);
+                }
             }
             filterController.ServerFilterViewModel.IPStart = FConnectionServerBrowserViewMode.Value.IPAddressRangeOne;
             filterController.ServerFilterViewModel.IPEnd = FConnectionServerBrowserViewMode.Value.IPAddressRangeTwo;
@@ -205,17 +209,20 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
         private bool FStopGetServerThread;
         private void GetDomainList()
         {
-            FDomainList = new ObservableCollection<string>();
+            ObservableCollection<string> lDomainList = new ObservableCollection<string>();
             try
             {
-                // Lists the domains and workgroups known to the WinNT provider. Any failure leaves
-                // the list empty, and the wait handle is still set so the search thread does not
+                // Lists the domains and workgroups known to the WinNT provider. Any failure ends
+                // the list there, and the wait handle is still set so the search thread does not
                 // block.
-                System.DirectoryServices.DirectoryEntry root = new DirectoryEntry("WinNT:");
-                foreach (DirectoryEntry e in root.Children)
+                using (System.DirectoryServices.DirectoryEntry root = new DirectoryEntry("WinNT:"))
                 {
-                    FDomainList.Add(e.Name);
-                    TBaseLogMessage.SendLog(LogCategory.BrowserServer, "Demain Name = " + e.Name.ToString ());
+                    foreach (DirectoryEntry e in root.Children)
+                    {
+                        lDomainList.Add(e.Name);
+                        TBaseLogMessage.SendLog(LogCategory.BrowserServer, "Demain Name = " + e.Name.ToString ());
+                        e.Dispose();
+                    }
                 }
 
             }
@@ -223,6 +230,9 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
             {
 
             }
+            // The list is handed over only when it is filled, so the criteria dialog never reads
+            // it while this thread still adds to it.
+            FDomainList = lDomainList;
             // Releases browserServerFunction, which waits for the domain list before searching the
             // other domains.
             waitHandle.Set();
@@ -303,10 +313,9 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
                 IPAddress[] IPAddr = Dns.GetHostAddresses(HostName);
                 foreach (IPAddress ipAdd in IPAddr)
                 {
-                    // IPv6 link-local addresses are skipped; the first other address in DNS order
-                    // is used. That address can still be IPv6, and validateIP expects a dotted
-                    // four-part address.
-                    if (ipAdd.IsIPv6LinkLocal == false)
+                    // The first IPv4 address in DNS order is used, because validateIP expects a
+                    // dotted four-part address. A host with IPv6 addresses only gets none.
+                    if (ipAdd.AddressFamily == AddressFamily.InterNetwork)
                     {
                         strIPAddress = ipAdd.ToString();
                         break;
@@ -496,16 +505,18 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
         private string GetSQLServerVersion(string hostName)
         {
             string ServerVersion = "";
-            IPHostEntry HostInfo = Dns.GetHostEntry(hostName);
-            // Only the first resolved address is used. UDP port 1434 is the SQL Server Browser
-            // service port.
-            IPEndPoint target = new IPEndPoint(HostInfo.AddressList[0], 1434);
-            Socket sock = new Socket(target.Address.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
-            sock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
-            sock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, 1000);
-
+            Socket sock = null;
             try
             {
+                // A name that does not resolve throws here and leaves this server without a
+                // version. Only the first resolved address is used. UDP port 1434 is the SQL
+                // Server Browser service port.
+                IPHostEntry HostInfo = Dns.GetHostEntry(hostName);
+                IPEndPoint target = new IPEndPoint(HostInfo.AddressList[0], 1434);
+                sock = new Socket(target.Address.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
+                sock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
+                sock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, 1000);
+
                 byte[] request = { 0x02 };
                 sock.SendTo(request, target);
                 int length = 0;
@@ -537,7 +548,8 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
             }
             finally
             {
-                sock.Close();
+                if (sock != null)
+                    sock.Close();
             }
             return ServerVersion;
         }
@@ -648,7 +660,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
                 }
                 catch (Exception ex)
                 {
-
+                    TBaseLogMessage.SendException(LogCategory.Info, ex);
                 }
             }
             catch (Exception ex)

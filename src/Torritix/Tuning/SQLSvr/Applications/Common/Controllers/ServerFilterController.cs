@@ -30,15 +30,6 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
             FServerFilterViewModel.Value.UpdateServerBrowserCommand = new DelegateCommand(UpdateServerBrowserCriteria);
         }
 
-        /// <summary>
-        /// The finalizer hands the export back to the container that created it.
-        /// </summary>
-        ~ServerFilterController()
-        {
-            FContainer.ReleaseExport<ServerFilterViewModel>(FServerFilterViewModel);
-            FServerFilterViewModel = null;
-        }
-
         private void UpdateServerBrowserCriteria()
         {
             // An unchecked domain box clears the domain so an old value is not passed on as a
@@ -108,6 +99,11 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
             {
                 lView.ShowDialog(aOwner);
             }
+
+            // Once the dialog has closed, the export is handed back to the container that created
+            // it, on the caller's thread; this controller is not used after that.
+            FContainer.ReleaseExport<ServerFilterViewModel>(FServerFilterViewModel);
+            FServerFilterViewModel = null;
         }
 
         #endregion

@@ -315,13 +315,11 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
         /// <summary>
         /// Gets the hash code to the filter criteria
         /// </summary>
-        /// <returns> the base.GetHash() </returns>
+        /// <returns> the wrapped criteria's hash code </returns>
         public override int GetHashCode()
         {
-            // The hash is per instance while Equals compares the wrapped criteria, so two models
-            // that are equal can still hash differently and act as separate keys in hashed
-            // collections.
-            return base.GetHashCode();
+            // Hashes the wrapped criteria, as Equals compares them.
+            return FilterCritera.GetHashCode();
         }
 
         /// <summary>

@@ -146,14 +146,21 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
         public override bool Equals(object obj)
         {
             // Only the IP address decides equality, so two entries with different names but the
-            // same IP are equal, and two null IPs are equal too. GetHashCode is not overridden to
-            // match.
+            // same IP are equal, and two null IPs are equal too.
             ServerBrowserDataModel lBrowserDataMode = obj as ServerBrowserDataModel;
             if (null!= lBrowserDataMode && lBrowserDataMode.IPAddress ==this.IPAddress)
             {
                 return true;
             }
             return false;
+        }
+
+        /// <summary>
+        /// Hashes the IP address, as Equals compares it.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            return IPAddress == null ? 0 : IPAddress.GetHashCode();
         }
 
         /// <summary>

@@ -359,10 +359,15 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.ViewModels
         /// Syncs the visible list with the IsVisible flag of each item in the full list. Items
         /// already present are not added again, and hidden ones are removed. Items are appended in
         /// the order they turn visible, so the visible list can differ in order from the full list.
-        /// Items that are no longer in the full list stay in the visible list.
+        /// Items that are no longer in the full list are removed first.
         /// </summary>
         public void UpdateVisibleRowsCount()
         {
+            for (int i = FVisibleServerBrowserDataModels.Count - 1; i >= 0; i--)
+            {
+                if (!FServerBrowserDataModels.Any(s => ReferenceEquals(s, FVisibleServerBrowserDataModels[i])))
+                    FVisibleServerBrowserDataModels.RemoveAt(i);
+            }
             foreach (ServerBrowserDataModel sbInfo in FServerBrowserDataModels)
             {
                 if (sbInfo.IsVisible)

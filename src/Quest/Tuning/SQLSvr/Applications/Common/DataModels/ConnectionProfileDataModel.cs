@@ -308,7 +308,7 @@ namespace Quest.Tuning.SQLSvr.Applications.Common.DataModels
 			: this()
 		{
 			this.FConnProfile = aProfile;
-			this.FIsSQLSvrLogin = aProfile.AuthMode == SQLSvrAuthMode.SQLSvrAuth;
+			this.FIsSQLSvrLogin = this.IsSQLSvrLogin;
 		}
 
 		/// <summary>
@@ -324,7 +324,7 @@ namespace Quest.Tuning.SQLSvr.Applications.Common.DataModels
 			this.FConnProfile = new ConnectionProfile();
 			this.FConnProfile.ServerName = aServer;
 			this.FConnProfile.LoginName = aLogin;
-			this.FIsSQLSvrLogin = this.FConnProfile.AuthMode == SQLSvrAuthMode.SQLSvrAuth;
+			this.FIsSQLSvrLogin = this.IsSQLSvrLogin;
 		}
 
 

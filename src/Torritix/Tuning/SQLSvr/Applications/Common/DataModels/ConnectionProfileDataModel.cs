@@ -276,7 +276,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
         public ConnectionProfileDataModel(ConnectionProfile aProfile): this()
         {
             FConnProfile = aProfile;
-            FIsSQLSvrLogin = aProfile.AuthMode == SQLSvrAuthMode.SQLSvr;
+            FIsSQLSvrLogin = IsSQLSvrLogin;
         }
         /// <summary>
         /// COnstructor
@@ -288,7 +288,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
             FConnProfile = new ConnectionProfile();
             FConnProfile.ServerName = aServer;
             FConnProfile.LoginName = aLogin;
-            FIsSQLSvrLogin = FConnProfile.AuthMode == SQLSvrAuthMode.SQLSvr;
+            FIsSQLSvrLogin = IsSQLSvrLogin;
         }
 
         /// <summary>

@@ -22,7 +22,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
     {
         private readonly CompositionContainer FContainer;
         private Lazy<ConnectionDetailViewModel> FConnectionDetailViewModel;
-        private readonly Lazy<IShowMessageService> FShowMessageSerive;
+        private readonly Lazy<IShowMessageService> FShowMessageService;
         private object FConnectionManagerView;
 
         private Action FUpdateCommand;
@@ -32,7 +32,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
         {
             FContainer = aContainer;
             FConnectionDetailViewModel = aContainer.GetExport<ConnectionDetailViewModel>();
-            FShowMessageSerive = aContainer.GetExport<IShowMessageService>();
+            FShowMessageService = aContainer.GetExport<IShowMessageService>();
         }
 
         public Object GetDetailView()
@@ -110,7 +110,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
             // before the failure are still shown.
             if (lTmpErrorMsg != "")
             {
-                FShowMessageSerive.Value.ShowError(this.FConnectionManagerView, "Error", lTmpErrorMsg); 
+                FShowMessageService.Value.ShowError(this.FConnectionManagerView, "Error", lTmpErrorMsg); 
             }
         }
 
@@ -118,7 +118,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
         {
 
             String lTmpRetrieveDbListSQL = "select db.name from master..sysdatabases AS db order by name";
-            String lTmpRetrieveDbListSQL2014 = "select name from sys.databases order by name";
+            String lTmpRetrieveDbListSQL2005 = "select name from sys.databases order by name";
             List<string> lTmpDbNameList = new List<string>();
             SqlConnectionStringBuilder ConnectionString = new SqlConnectionStringBuilder();
             ConnectionString.ApplicationName = "Quest SQL Optimizer for SQL Server";
@@ -155,7 +155,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
                         {
                             cmdGetDbList.Connection = conn;
                             if (serverMajorVersion > 8)
-                                cmdGetDbList.CommandText = lTmpRetrieveDbListSQL2014;
+                                cmdGetDbList.CommandText = lTmpRetrieveDbListSQL2005;
                             else
                                 cmdGetDbList.CommandText = lTmpRetrieveDbListSQL;
                             // 60 seconds is the time allowed for the query itself. It is separate
@@ -208,10 +208,10 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
             this.FConnectionDetailViewModel.Value.CurrentConnProfile.SavePwd = aIsSave;
         }
 
-        public void UpdateConnecitonDetail(ConnectionProfileDataModel aConnecitonDataModel)
+        public void UpdateConnectionDetail(ConnectionProfileDataModel aConnectionDataModel)
         {
             // A null model starts a blank profile whose backup is a clone of it.
-            if (aConnecitonDataModel == null)
+            if (aConnectionDataModel == null)
             {
                 this.FConnectionDetailViewModel.Value.CurrentConnProfile = new ConnectionProfileDataModel(new ConnectionProfile());
                 this.FConnectionDetailViewModel.Value.ConnProfileBackup = this.FConnectionDetailViewModel.Value.CurrentConnProfile.Clone() as ConnectionProfileDataModel;
@@ -222,7 +222,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
                 // new clone through GetDetailCurrentConnProfileDataModel. The backup is cloned
                 // from the working copy and is given the same Pin, which is read back through
                 // TConnectionManager.
-                ConnectionProfileDataModel lConnectionProfileDataModel = aConnecitonDataModel.Clone() as ConnectionProfileDataModel;
+                ConnectionProfileDataModel lConnectionProfileDataModel = aConnectionDataModel.Clone() as ConnectionProfileDataModel;
                 ConnectionProfileDataModel lConnectionProfileDataModel_Backup = lConnectionProfileDataModel.Clone() as ConnectionProfileDataModel;
 
                 lConnectionProfileDataModel.ConnProfile.Pin = TConnectionManager.GetPassword(lConnectionProfileDataModel.ConnProfile.ProfileString);

@@ -33,8 +33,8 @@ namespace  Torritix.Tuning.SQLSvr.Applications.Common.Controllers
 
         private readonly CompositionContainer FContainer;
         private Lazy<ConnectionManagerViewModel> FConnectionManagerViewModel;
-        private Lazy<ConnectionDetailController> FConnnecitonDetailController;
-        private readonly Lazy<IShowMessageService> FShowMessageSerive;
+        private Lazy<ConnectionDetailController> FConnectionDetailController;
+        private readonly Lazy<IShowMessageService> FShowMessageService;
         private DelegateCommand FConnectCommand;
 
         /// <summary>
@@ -80,8 +80,8 @@ namespace  Torritix.Tuning.SQLSvr.Applications.Common.Controllers
         public ConnectionManagerController(CompositionContainer aContainer)
         {
             FContainer = aContainer;
-            FConnnecitonDetailController = aContainer.GetExport<ConnectionDetailController>();
-            FShowMessageSerive = aContainer.GetExport<IShowMessageService>();
+            FConnectionDetailController = aContainer.GetExport<ConnectionDetailController>();
+            FShowMessageService = aContainer.GetExport<IShowMessageService>();
             FConnectionManagerViewModel = aContainer.GetExport<ConnectionManagerViewModel>();
             
             // Whether Connect can run is decided by the detail controller. UpdateCommands, passed
@@ -117,14 +117,14 @@ namespace  Torritix.Tuning.SQLSvr.Applications.Common.Controllers
             FConnectionManagerViewModel.Value.DisplayedConnProfile = FConnectionManagerViewModel.Value.ConnProfileCollection.FirstOrDefault();
 
             //Initialize the ConnectionDetailView
-            FConnectionManagerViewModel.Value.ConnDetailView = FConnnecitonDetailController.Value.GetDetailView();
-            FConnnecitonDetailController.Value.AddProfileToViewDetail(FConnectionManagerViewModel.Value.ConnProfileCollection);
+            FConnectionManagerViewModel.Value.ConnDetailView = FConnectionDetailController.Value.GetDetailView();
+            FConnectionDetailController.Value.AddProfileToViewDetail(FConnectionManagerViewModel.Value.ConnProfileCollection);
             //Initialize commands
             FConnectionManagerViewModel.Value.ConnectCommand = FConnectCommand;
             FConnectionManagerViewModel.Value.RemoveSelectedConnProfileCommand = new DelegateCommand(PerformRemoveSelectedConnProfile);
             // The detail controller calls back into UpdateCommands whenever its input changes,
             // keeping the Connect button's enabled state current.
-            FConnnecitonDetailController.Value.Initialize(FConnectionManagerViewModel.Value.View, UpdateCommands);
+            FConnectionDetailController.Value.Initialize(FConnectionManagerViewModel.Value.View, UpdateCommands);
 
         }
 
@@ -133,14 +133,14 @@ namespace  Torritix.Tuning.SQLSvr.Applications.Common.Controllers
             // Exports taken from the container in the constructor are handed back here. After this
             // call the detail controller must not be used.
             FContainer.ReleaseExport<ConnectionManagerViewModel>(FConnectionManagerViewModel);
-            FConnnecitonDetailController.Value.Shutdown();
-            FContainer.ReleaseExport<ConnectionDetailController>(FConnnecitonDetailController);
-            FConnnecitonDetailController = null;
+            FConnectionDetailController.Value.Shutdown();
+            FContainer.ReleaseExport<ConnectionDetailController>(FConnectionDetailController);
+            FConnectionDetailController = null;
         }
 
         private bool CanCreateConnection()
         {
-            return FConnnecitonDetailController.Value.CanExecuteConnect();
+            return FConnectionDetailController.Value.CanExecuteConnect();
         }
 
         private void PerformRemoveSelectedConnProfile()
@@ -171,7 +171,7 @@ namespace  Torritix.Tuning.SQLSvr.Applications.Common.Controllers
                 {
                     // An exception ends the loop. Profiles already removed stay removed, and the
                     // rest stay in the list.
-                    FShowMessageSerive.Value.ShowError(FConnectionManagerViewModel.Value.View, "Error", ex.Message);
+                    FShowMessageService.Value.ShowError(FConnectionManagerViewModel.Value.View, "Error", ex.Message);
                 }
             }
         }
@@ -181,7 +181,7 @@ namespace  Torritix.Tuning.SQLSvr.Applications.Common.Controllers
             // IsWorking marks the view busy while the connection and privilege queries run.
             FConnectionManagerViewModel.Value.IsWorking = true;
 
-            ConnectionProfileDataModel profileDaModel = FConnnecitonDetailController.Value.GetDetailCurrentConnProfileDataModel();
+            ConnectionProfileDataModel profileDaModel = FConnectionDetailController.Value.GetDetailCurrentConnProfileDataModel();
             ConnectionProfile profile = profileDaModel != null ? profileDaModel.ConnProfile : null;
             bool IsRefresh = false;
             if (profileDaModel != null)
@@ -193,7 +193,7 @@ namespace  Torritix.Tuning.SQLSvr.Applications.Common.Controllers
                 }
                 else
                 {
-                    FShowMessageSerive.Value.ShowError(FConnectionManagerViewModel.Value.View, "Error", profile.ErrorMessage);
+                    FShowMessageService.Value.ShowError(FConnectionManagerViewModel.Value.View, "Error", profile.ErrorMessage);
                 }
             }
             else
@@ -242,22 +242,22 @@ namespace  Torritix.Tuning.SQLSvr.Applications.Common.Controllers
 
             foreach (DataRow dr in dtTable.Rows)
             {
-                ConnectionProfile prifle = new ConnectionProfile();
-                prifle.LoginName = dr["User"].ToString();
-                prifle.ServerName = dr["Server"].ToString();
-                prifle.ConnectToDatabase = dr["ConnectToDatabase"].ToString();
-                prifle.AuthMode = TConnectionManager.StringToSQLSvrAuthMode(dr["Authentication"].ToString());
+                ConnectionProfile profile = new ConnectionProfile();
+                profile.LoginName = dr["User"].ToString();
+                profile.ServerName = dr["Server"].ToString();
+                profile.ConnectToDatabase = dr["ConnectToDatabase"].ToString();
+                profile.AuthMode = TConnectionManager.StringToSQLSvrAuthMode(dr["Authentication"].ToString());
                 // The SavePassword cell must convert to a boolean. A value Convert.ToBoolean
                 // cannot handle throws here and stops the whole conversion.
-                prifle.SavePin = Convert.ToBoolean(dr["SavePassword"]);
-                prifle.LookupDisplay = dr["LookupDisplay"].ToString();
-                prifle.ProfileString = dr["ProfileString"].ToString();
-                prifle.ErrorMessage = dr["Message"].ToString();
-                prifle.PrivilegeUser = dr["Privilege"].ToString();
+                profile.SavePin = Convert.ToBoolean(dr["SavePassword"]);
+                profile.LookupDisplay = dr["LookupDisplay"].ToString();
+                profile.ProfileString = dr["ProfileString"].ToString();
+                profile.ErrorMessage = dr["Message"].ToString();
+                profile.PrivilegeUser = dr["Privilege"].ToString();
                 // If the stored time does not parse, TryParse leaves LastConnectionTime at
                 // DateTime.MinValue instead of throwing.
-                DateTime.TryParse(dr["LastConnectionTime"].ToString(), out prifle.LastConnectionTime);
-                ConnectionProfileDataModel connDataM = new ConnectionProfileDataModel(prifle);
+                DateTime.TryParse(dr["LastConnectionTime"].ToString(), out profile.LastConnectionTime);
+                ConnectionProfileDataModel connDataM = new ConnectionProfileDataModel(profile);
                 connDataM.PrivilegesDateMode.DisplaylPrivileges = dr["Privilege"].ToString();
 
                 // Each wrapper gets its own listeners, so a SavePwd change on any row, or a new
@@ -300,7 +300,7 @@ namespace  Torritix.Tuning.SQLSvr.Applications.Common.Controllers
 
                     // Rows are copied into the model only after all five feature checks have
                     // filled FDTPrivilege.
-                    ContructPrivilegeListSource(aConnPriv);
+                    ConstructPrivilegeListSource(aConnPriv);
 
                     // This flag is read later by UpdateLookupEditorLayout for power users. It is
                     // true for a sysadmin on a StandardEditionSysAdmin version or for any SQL
@@ -330,11 +330,11 @@ namespace  Torritix.Tuning.SQLSvr.Applications.Common.Controllers
             }
             else
             {
-                FShowMessageSerive.Value.ShowError(FConnectionManagerViewModel.Value.View, "Error", sError);
+                FShowMessageService.Value.ShowError(FConnectionManagerViewModel.Value.View, "Error", sError);
             }
         }
 
-        private void ContructPrivilegeListSource(ConnectionPrivilege? reqPrivilege)
+        private void ConstructPrivilegeListSource(ConnectionPrivilege? reqPrivilege)
         {
             if (reqPrivilege == null)
             {
@@ -741,7 +741,7 @@ namespace  Torritix.Tuning.SQLSvr.Applications.Common.Controllers
                 //modify connection profile
                 if (TConnectionManager.ModifyConnection(ref changedConnProfile, ref FDTProfile) == FAILED)
                 {
-                    FShowMessageSerive.Value.ShowError(FConnectionManagerViewModel.Value.View, "Error", changedConnProfile.ErrorMessage);
+                    FShowMessageService.Value.ShowError(FConnectionManagerViewModel.Value.View, "Error", changedConnProfile.ErrorMessage);
                 }
                 else
                 {
@@ -752,7 +752,7 @@ namespace  Torritix.Tuning.SQLSvr.Applications.Common.Controllers
                     {
                         FConnectionManagerViewModel.Value.ConnProfileCollection[idx].ConnProfile = changedConnProfile;
                     }
-                    FConnnecitonDetailController.Value.UpdateConnectionDetailSavePin(FConnectionManagerViewModel.Value.DisplayedConnProfile.SavePwd);
+                    FConnectionDetailController.Value.UpdateConnectionDetailSavePin(FConnectionManagerViewModel.Value.DisplayedConnProfile.SavePwd);
                 }
             }
         }
@@ -816,7 +816,7 @@ namespace  Torritix.Tuning.SQLSvr.Applications.Common.Controllers
                 // The detail pane is updated first. Privileges must be filled before the layout
                 // reads the flag, and the commands are refreshed last so Connect reflects the new
                 // detail.
-                FConnnecitonDetailController.Value.UpdateConnecitonDetail(FConnectionManagerViewModel.Value.DisplayedConnProfile);
+                FConnectionDetailController.Value.UpdateConnectionDetail(FConnectionManagerViewModel.Value.DisplayedConnProfile);
                 ShowPrivileges();
                 UpdateLookupEditorLayout();
                 UpdateCommands();

@@ -31,16 +31,16 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
 
         private Lazy<ServerBrowserViewModel> FConnectionServerBrowserViewMode;
 
-        private readonly Lazy<ISynchronizationService> FSynchronizationDispather;
+        private readonly Lazy<ISynchronizationService> FSynchronizationDispatcher;
         private ManualResetEvent waitHandle = new ManualResetEvent(false);
         public ServerBrowserController(CompositionContainer aContainer)
         {
             FContainer = aContainer;
-            FSynchronizationDispather = aContainer.GetExport<ISynchronizationService>();
+            FSynchronizationDispatcher = aContainer.GetExport<ISynchronizationService>();
             FConnectionServerBrowserViewMode = aContainer.GetExport<ServerBrowserViewModel>();
             AddWeakEventListener(FConnectionServerBrowserViewMode.Value, new PropertyChangedEventHandler(ServerBrowserViewMode_PropertyChanged));
 
-            FConnectionServerBrowserViewMode.Value.RefleshServerBrowserCommand = new DelegateCommand(PerformRefleshBrowser);
+            FConnectionServerBrowserViewMode.Value.RefleshServerBrowserCommand = new DelegateCommand(PerformRefreshBrowser);
             FConnectionServerBrowserViewMode.Value.CriteriaClickCommand = new DelegateCommand(PerformCriteriaClick);
             FConnectionServerBrowserViewMode.Value.UpdateConnectionProfilerCommand = new DelegateCommand(UpdateConnectionProfiler);
             FConnectionServerBrowserViewMode.Value.DoublcClickServerCommand = new DelegateCommand(ViewDoubleClickServer);
@@ -58,7 +58,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
             FConnectionServerBrowserViewMode.Value.DomainName = aName;
         }
 
-        private string GetBrowServerDomainName()
+        private string GetBrowserServerDomainName()
         {
             return FConnectionServerBrowserViewMode.Value.DomainName;
         }
@@ -75,14 +75,14 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
             else if (e.PropertyName == "NameFilter")
                 DoFilterChanged();
             else if (e.PropertyName == "SelectedServer")
-                FConnectionServerBrowserViewMode.Value.SelectBtnActive = FConnectionServerBrowserViewMode.Value.SelectedServer != null ? true : false;
+                FConnectionServerBrowserViewMode.Value.SelectBtnActive = FConnectionServerBrowserViewMode.Value.SelectedServer != null;
         }
 
-        private void UpdateServerBrowserFromSererFilter(string aDomainName, string aStartIP, string aENDIP)
+        private void UpdateServerBrowserFromServerFilter(string aDomainName, string aStartIP, string aEndIP)
         {
             SetBrowserServerDomainName(aDomainName);
             FConnectionServerBrowserViewMode.Value.IPAddressRangeOne = aStartIP;
-            FConnectionServerBrowserViewMode.Value.IPAddressRangeTwo = aENDIP;
+            FConnectionServerBrowserViewMode.Value.IPAddressRangeTwo = aEndIP;
             DoFilterChanged();
         }
 
@@ -91,7 +91,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
         private void PerformCriteriaClick()
         {
             ServerFilterController filterController = new ServerFilterController(FContainer);
-            filterController.ServerFilterViewModel.DomainName = GetBrowServerDomainName();
+            filterController.ServerFilterViewModel.DomainName = GetBrowserServerDomainName();
             filterController.ServerFilterViewModel.DomainNameList.Clear();
             filterController.ServerFilterViewModel.DomainNameList.Add(rcCommon.ServerBrowserNoFilterText);
             // FDomainList is null until the domain list thread has filled it.
@@ -104,7 +104,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
             }
             filterController.ServerFilterViewModel.IPStart = FConnectionServerBrowserViewMode.Value.IPAddressRangeOne;
             filterController.ServerFilterViewModel.IPEnd = FConnectionServerBrowserViewMode.Value.IPAddressRangeTwo;
-            filterController.ShowDialog(FConnectionServerBrowserViewMode.Value.View, UpdateServerBrowserFromSererFilter);
+            filterController.ShowDialog(FConnectionServerBrowserViewMode.Value.View, UpdateServerBrowserFromServerFilter);
         }
 
         private void clearDataSource()
@@ -135,31 +135,31 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
             }
         }
        
-        private void PerformRefleshBrowser()
+        private void PerformRefreshBrowser()
         {
             if (FConnectionServerBrowserViewMode.Value.RefleshBtnCaption == rcCommon.ServerBroswerRefreshButtonText)
             {
-                if (BrowerServerThd != null)
+                if (BrowseServerThd != null)
                 {
                     FStopGetServerThread = true;
                     // Any earlier search thread is aborted before the lists are cleared, so it
                     // cannot add rows to a list being emptied. The stop flag is set first so that
                     // checks in the loops stop the work even if the abort is delayed.
-                    BrowerServerThd.Abort();
+                    BrowseServerThd.Abort();
                 }
                 clearDataSource();
                 // The flag is reset only after clearing, just before the new thread starts;
                 // setting it earlier would let the old thread keep adding rows.
                 FStopGetServerThread = false;
-                this.BrowerServerThd = new System.Threading.Thread(new ThreadStart(browerServerFunction));
-                BrowerServerThd.Start();
+                this.BrowseServerThd = new System.Threading.Thread(new ThreadStart(browseServerFunction));
+                BrowseServerThd.Start();
             }
             else if (FConnectionServerBrowserViewMode.Value.RefleshBtnCaption == rcCommon.ServerBroswerAbortButtonText)
             {
-                if (BrowerServerThd != null)
+                if (BrowseServerThd != null)
                 {
                     FStopGetServerThread = true;
-                    BrowerServerThd.Abort();
+                    BrowseServerThd.Abort();
                     ticker.Stop();
                     FConnectionServerBrowserViewMode.Value.RefleshBtnCaption = rcCommon.ServerBroswerRefreshButtonText;
                     FConnectionServerBrowserViewMode.Value.StatusBarValue = rcCommon.ServerBrowserCompleteStatus;
@@ -187,21 +187,21 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
             {
                 string tempUserDomain = System.Environment.GetEnvironmentVariable("USERDOMAIN");
                 string[] strArray = tempUserDomain.Split(new char[] { '.' });
-                strCurrentDomain = strArray[0].ToString();
+                strCurrentDomain = strArray[0];
             }
             catch (Exception ex)
             {
                 string strDomain = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
-                int iPositon = 0;
+                int iPosition = 0;
                 try
                 {
-                    iPositon = Math.Max(strDomain.LastIndexOf('\\'), 0);
+                    iPosition = Math.Max(strDomain.LastIndexOf('\\'), 0);
                 }
                 catch
                 {
-                    iPositon = 0;
+                    iPosition = 0;
                 }
-                strCurrentDomain = strDomain.Substring(0, iPositon);
+                strCurrentDomain = strDomain.Substring(0, iPosition);
             }
             return strCurrentDomain;
         }
@@ -233,7 +233,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
             // The list is handed over only when it is filled, so the criteria dialog never reads
             // it while this thread still adds to it.
             FDomainList = lDomainList;
-            // Releases browserServerFunction, which waits for the domain list before searching the
+            // Releases browseServerFunction, which waits for the domain list before searching the
             // other domains.
             waitHandle.Set();
         }
@@ -260,10 +260,10 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
             // is updated inside the loop, so it is updated once per row.
             for (int i = 0; i < FConnectionServerBrowserViewMode.Value.ServerBrowserDataModels.Count; i++)
             {
-                string strServerName = Convert.ToString(FConnectionServerBrowserViewMode.Value.ServerBrowserDataModels[i].ServerName);
-                string strIPaddress = Convert.ToString(FConnectionServerBrowserViewMode.Value.ServerBrowserDataModels[i].IPAddress);
-                string strDomainName = Convert.ToString(FConnectionServerBrowserViewMode.Value.ServerBrowserDataModels[i].DomainName);
-                if (IsMatchAllFilterRuler(strServerName, strIPaddress, strDomainName))
+                string strServerName = FConnectionServerBrowserViewMode.Value.ServerBrowserDataModels[i].ServerName;
+                string strIPaddress = FConnectionServerBrowserViewMode.Value.ServerBrowserDataModels[i].IPAddress;
+                string strDomainName = FConnectionServerBrowserViewMode.Value.ServerBrowserDataModels[i].DomainName;
+                if (IsMatchAllFilterRules(strServerName, strIPaddress, strDomainName))
                     FConnectionServerBrowserViewMode.Value.ServerBrowserDataModels[i].IsVisible = true;
                 else
                     FConnectionServerBrowserViewMode.Value.ServerBrowserDataModels[i].IsVisible = false;
@@ -274,7 +274,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
         private void SetFilterText()
         {
             //Begin Domain Name
-            string strDomain = StringIsNullOrAll(GetBrowServerDomainName()) ? rcCommon.ServerBrowserNoFilterText : GetBrowServerDomainName();
+            string strDomain = StringIsNullOrAll(GetBrowserServerDomainName()) ? rcCommon.ServerBrowserNoFilterText : GetBrowserServerDomainName();
             // Writing DomainName raises PropertyChanged, which calls DoFilterChanged, which calls
             // this method again. That second pass writes the same value, so it ends there.
             SetBrowserServerDomainName(strDomain);
@@ -331,13 +331,13 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
             return strIPAddress;
         }
 
-        #region Match Fliter
+        #region Match Filter
 
         private bool validateDomainName(string domainname)
         {
-            if (!StringIsNullOrAll(GetBrowServerDomainName()))
+            if (!StringIsNullOrAll(GetBrowserServerDomainName()))
             {
-                if (domainname.ToUpper() == GetBrowServerDomainName().ToUpper())
+                if (domainname.ToUpper() == GetBrowserServerDomainName().ToUpper())
                     return true;
                 else
                     return false;
@@ -402,7 +402,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
                 return true;
         }
 
-        private bool IsMatchAllFilterRuler(string aServerName, string aIPAddress, string aDomainName)
+        private bool IsMatchAllFilterRules(string aServerName, string aIPAddress, string aDomainName)
         {
             string StartIP = string.IsNullOrEmpty(FConnectionServerBrowserViewMode.Value.IPAddressRangeOne) ? "0.0.0.0" : FConnectionServerBrowserViewMode.Value.IPAddressRangeOne;
             string EndIP = string.IsNullOrEmpty(FConnectionServerBrowserViewMode.Value.IPAddressRangeTwo) ? "255.255.255.255" : FConnectionServerBrowserViewMode.Value.IPAddressRangeTwo;
@@ -484,17 +484,17 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
                         dataMode.IPAddress = "";
                     // RowVisiable is set here on the worker thread, but AddServerInfoIntoGrid does
                     // not copy it; DoFilterChanged decides visibility again on the UI thread.
-                    if (IsMatchAllFilterRuler(dataMode.ServerName, dataMode.IPAddress, dataMode.DomainName))
+                    if (IsMatchAllFilterRules(dataMode.ServerName, dataMode.IPAddress, dataMode.DomainName))
                         dataMode.RowVisiable = true;
                     else
                         dataMode.RowVisiable = false;
                     // Version starts empty and is filled in later by the version pass in
-                    // browerServerFunction.
+                    // browseServerFunction.
                     dataMode.Version = "";
                     // Checked again after the DNS lookup, which can block, so no row is added
                     // after a stop was asked for.
                     if (!FStopGetServerThread)
-                        FSynchronizationDispather.Value.Invoke(new Action<ServerInfo2>(this.AddServerInfoIntoGrid), dataMode);
+                        FSynchronizationDispatcher.Value.Invoke(new Action<ServerInfo2>(this.AddServerInfoIntoGrid), dataMode);
                     // Sleep(1) gives up the time slice between servers so the UI-thread invokes
                     // can be processed.
                     Thread.Sleep(1);
@@ -571,7 +571,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
 
         void ticker_Elapsed(object sender, ElapsedEventArgs e)
         {
-            FSynchronizationDispather.Value.Invoke(new Action(ticker_elapsed));
+            FSynchronizationDispatcher.Value.Invoke(new Action(ticker_elapsed));
         }
 
         private void BeginProcess()
@@ -596,9 +596,9 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
         /// other domain, then looks up versions. EndProcess always runs in the finally block,
         /// including after an abort.
         /// </summary>
-        private void browerServerFunction()
+        private void browseServerFunction()
         {
-            FSynchronizationDispather.Value.Invoke(new Action(BeginProcess));
+            FSynchronizationDispatcher.Value.Invoke(new Action(BeginProcess));
             try
             {
                 try
@@ -607,15 +607,15 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
 
                     #region Get Sqlserver in Current Domain
 
-                    if (StringIsNullOrAll(GetBrowServerDomainName()))
+                    if (StringIsNullOrAll(GetBrowserServerDomainName()))
                     {
                         Domain = this.currentDomain;
                         GetSQLServerList(this.currentDomain);
                     }
                     else
                     {
-                        Domain = GetBrowServerDomainName();
-                        GetSQLServerList(GetBrowServerDomainName());
+                        Domain = GetBrowserServerDomainName();
+                        GetSQLServerList(GetBrowserServerDomainName());
                     }
                     #endregion
 
@@ -654,7 +654,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
                         // takes roughly one second per server that does not answer.
                         string ServerVersion = GetSQLServerVersion(FConnectionServerBrowserViewMode.Value.ServerBrowserDataModels[j].ServerName);
                         if (!string.IsNullOrEmpty(ServerVersion) && !FStopGetServerThread)
-                            FSynchronizationDispather.Value.Invoke(new Action<int, string>(this.UpdateServerVersion), j, ServerVersion);
+                            FSynchronizationDispatcher.Value.Invoke(new Action<int, string>(this.UpdateServerVersion), j, ServerVersion);
                         Thread.Sleep(1);
                     }
                 }
@@ -669,7 +669,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
             }
             finally
             {
-                FSynchronizationDispather.Value.Invoke(new Action(EndProcess));
+                FSynchronizationDispatcher.Value.Invoke(new Action(EndProcess));
             }
         }
 
@@ -717,8 +717,8 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
             else
             {
                 FStopGetServerThread = false;
-                this.BrowerServerThd = new System.Threading.Thread(new ThreadStart(browerServerFunction));
-                BrowerServerThd.Start();
+                this.BrowseServerThd = new System.Threading.Thread(new ThreadStart(browseServerFunction));
+                BrowseServerThd.Start();
                 this.FConnectionServerBrowserViewMode.Value.SelectBtnActive = false;
                 this.FConnectionServerBrowserViewMode.Value.RefleshBtnCaption = rcCommon.ServerBroswerAbortButtonText;
                 this.FConnectionServerBrowserViewMode.Value.ActiveSerivesVisible = true;
@@ -730,32 +730,32 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
         #region PublicMethod
         private IConnectionServerBrowserView FServerBrowserView;
 
-        System.Threading.Thread newThd;
+        System.Threading.Thread domainListThd;
 
-        System.Threading.Thread BrowerServerThd;
+        System.Threading.Thread BrowseServerThd;
         /// <summary>
         /// Does nothing unless ShowDialog has supplied a callback. It passes null as the domain
         /// when no domain filter is set, and it needs a selected server.
         /// </summary>
         public void UpdateConnectionProfiler()
         {
-            if (FUpdateDetaiConfiler != null)
+            if (FUpdateDetailCallback != null)
             {
-                string strdomainName = StringIsNullOrAll(GetBrowServerDomainName()) ? null : GetBrowServerDomainName();
-                FUpdateDetaiConfiler.Invoke(FConnectionServerBrowserViewMode.Value.SelectedServer.ServerName, strdomainName);
+                string strdomainName = StringIsNullOrAll(GetBrowserServerDomainName()) ? null : GetBrowserServerDomainName();
+                FUpdateDetailCallback.Invoke(FConnectionServerBrowserViewMode.Value.SelectedServer.ServerName, strdomainName);
                 FServerBrowserView.CloseDialog();
             }
 
         }
 
-        Action<string, string> FUpdateDetaiConfiler;
+        Action<string, string> FUpdateDetailCallback;
         public void ShowDialog(object aOwner, Action<string,string> aDelegate)
         {
             this.currentDomain = GetCurrentDomain();
-            FUpdateDetaiConfiler = aDelegate;
-            TBaseLogMessage.SendLog(LogCategory.BrowserServer,"Current Domain = " +currentDomain.ToString ());
-            newThd = new System.Threading.Thread(new ThreadStart(GetDomainList));
-            newThd.Start();
+            FUpdateDetailCallback = aDelegate;
+            TBaseLogMessage.SendLog(LogCategory.BrowserServer,"Current Domain = " +currentDomain);
+            domainListThd = new System.Threading.Thread(new ThreadStart(GetDomainList));
+            domainListThd.Start();
            
             ShowDialogBefore();
             FServerBrowserView = FConnectionServerBrowserViewMode.Value.View as IConnectionServerBrowserView;
@@ -764,14 +764,14 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
                 ticker.Stop();
             // After the dialog closes, any search still running is stopped so it does not keep
             // updating a closed view.
-            if (BrowerServerThd != null && BrowerServerThd.IsAlive)
+            if (BrowseServerThd != null && BrowseServerThd.IsAlive)
             {
                 FStopGetServerThread = true;
-                BrowerServerThd.Abort();
+                BrowseServerThd.Abort();
             }
-            if ((newThd != null) && newThd.IsAlive)
+            if ((domainListThd != null) && domainListThd.IsAlive)
             {
-                newThd.Abort();
+                domainListThd.Abort();
             }
 
 

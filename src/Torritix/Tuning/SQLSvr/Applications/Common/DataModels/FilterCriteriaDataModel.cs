@@ -11,14 +11,14 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
     public class FilterCriteriaDataModel : DataModel
     {
         /// <summary>
-        /// The FFilterCritera is to display the query action information exclude the New and Remove buttion functions.
+        /// The FFilterCriteria is to display the query action information exclude the New and Remove buttion functions.
         /// </summary>
-        private FilterCriteria FFilterCritera;
+        private FilterCriteria FFilterCriteria;
 
         /// <summary>
-        /// The FAddFilterCriteiaCommand is to contain the command that get add new criteria function.
+        /// The FAddFilterCriteriaCommand is to contain the command that get add new criteria function.
         /// </summary>
-        private ICommand FAddFilterCriteiaCommand;
+        private ICommand FAddFilterCriteriaCommand;
 
         /// <summary>
         /// The FRemoveFilterCriteriaCommand is to contain the command that get to remove the current search creteria function.
@@ -30,7 +30,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
         /// </summary>
         public FilterCriteria FilterCritera
         {
-            get { return FFilterCritera; }
+            get { return FFilterCriteria; }
         }
 
         /// <summary>
@@ -41,7 +41,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
             // The parameterless path always leaves a FilterCriteria in place, so every wrapped
             // property below can read it without a null check; the other constructors replace it
             // after this runs.
-            this.FFilterCritera = new FilterCriteria();
+            this.FFilterCriteria = new FilterCriteria();
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
             this.AddFilterCriteiaCommand = addFilterCriteriaCommand;
             // Replaces the empty criteria created by this(), so any state set on that first
             // instance is discarded.
-            this.FFilterCritera = new FilterCriteria(aActionName);
+            this.FFilterCriteria = new FilterCriteria(aActionName);
         }
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
             this.RemoveFilterCriteriaCommand = aRemoveCriteriaCommand;
             // As with the action-name constructor, this discards the criteria made by this() and
             // keeps only the one built from the three operator strings.
-            this.FFilterCritera = new FilterCriteria(aOperatorName, aOperatorType, aOperatorValue);
+            this.FFilterCriteria = new FilterCriteria(aOperatorName, aOperatorType, aOperatorValue);
         }
 
         /// <summary>
@@ -97,16 +97,16 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
         {
             get
             {
-                return this.FAddFilterCriteiaCommand;
+                return this.FAddFilterCriteriaCommand;
             }
 
             set
             {
                 // Skipping equal assignments keeps bound controls from refreshing when the same
                 // command is set again; reference comparison is used for commands.
-                if (this.FAddFilterCriteiaCommand != value)
+                if (this.FAddFilterCriteriaCommand != value)
                 {
-                    this.FAddFilterCriteiaCommand = value;
+                    this.FAddFilterCriteriaCommand = value;
                     this.RaisePropertyChanged("AddFilterCriteiaCommand");
                 }
             }
@@ -139,7 +139,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
         {
             get
             {
-                return this.FFilterCritera.ID;
+                return this.FFilterCriteria.ID;
             }
 
             set
@@ -147,9 +147,9 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
                 // Every wrapped property writes straight through to the shared FilterCriteria and
                 // only notifies for this model, so changes made directly on FilterCritera raise no
                 // event here.
-                if (this.FFilterCritera.ID != value)
+                if (this.FFilterCriteria.ID != value)
                 {
-                    this.FFilterCritera.ID = value;
+                    this.FFilterCriteria.ID = value;
                     this.RaisePropertyChanged(() => this.ID);
                 }
             }
@@ -162,14 +162,14 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
         {
             get
             {
-                return this.FFilterCritera.ParentID;
+                return this.FFilterCriteria.ParentID;
             }
 
             set
             {
-                if (this.FFilterCritera.ParentID != value)
+                if (this.FFilterCriteria.ParentID != value)
                 {
-                    this.FFilterCritera.ParentID = value;
+                    this.FFilterCriteria.ParentID = value;
                     this.RaisePropertyChanged(() => this.ParentID);
                 }
             }
@@ -182,14 +182,14 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
         {
             get
             {
-                return this.FFilterCritera.IsRootNood;
+                return this.FFilterCriteria.IsRootNood;
             }
 
             set
             {
-                if (this.FFilterCritera.IsRootNood != value)
+                if (this.FFilterCriteria.IsRootNood != value)
                 {
-                    this.FFilterCritera.IsRootNood = value;
+                    this.FFilterCriteria.IsRootNood = value;
                     this.RaisePropertyChanged(() => this.IsRootNood);
                 }
             }
@@ -202,16 +202,16 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
         {
             get
             {
-                return this.FFilterCritera.ActionName;
+                return this.FFilterCriteria.ActionName;
             }
 
             set
             {
                 // FilterDisplay is compared with the != operator, so whether an unchanged value is
                 // skipped depends on how FilterDisplay defines equality.
-                if (this.FFilterCritera.ActionName != value)
+                if (this.FFilterCriteria.ActionName != value)
                 {
-                    this.FFilterCritera.ActionName = value;
+                    this.FFilterCriteria.ActionName = value;
                     this.RaisePropertyChanged(() => this.ActionName);
                 }
             }
@@ -224,14 +224,14 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
         {
             get
             {
-                return this.FFilterCritera.OperatorName;
+                return this.FFilterCriteria.OperatorName;
             }
 
             set
             {
-                if (this.FFilterCritera.OperatorName != value)
+                if (this.FFilterCriteria.OperatorName != value)
                 {
-                    this.FFilterCritera.OperatorName = value;
+                    this.FFilterCriteria.OperatorName = value;
                     this.RaisePropertyChanged(() => this.OperatorName);
                 }
             }
@@ -244,14 +244,14 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
         {
             get
             {
-                return this.FFilterCritera.OperatorType;
+                return this.FFilterCriteria.OperatorType;
             }
 
             set
             {
-                if (this.FFilterCritera.OperatorType != value)
+                if (this.FFilterCriteria.OperatorType != value)
                 {
-                    this.FFilterCritera.OperatorType = value;
+                    this.FFilterCriteria.OperatorType = value;
                     this.RaisePropertyChanged(() => this.OperatorType);
                 }
             }
@@ -264,14 +264,14 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
         {
             get
             {
-                return this.FFilterCritera.OperatorValue;
+                return this.FFilterCriteria.OperatorValue;
             }
 
             set
             {
-                if (this.FFilterCritera.OperatorValue != value)
+                if (this.FFilterCriteria.OperatorValue != value)
                 {
-                    this.FFilterCritera.OperatorValue = value;
+                    this.FFilterCriteria.OperatorValue = value;
                     this.RaisePropertyChanged(() => this.OperatorValue);
                 }
             }
@@ -286,7 +286,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
             {
                 // The collections are handed out by reference, so callers that add or remove items
                 // change the FilterCriteria lists directly.
-                return this.FFilterCritera.ActionNames;
+                return this.FFilterCriteria.ActionNames;
             }
         }
 
@@ -297,7 +297,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
         {
             get
             {
-                return this.FFilterCritera.OperatorNames;
+                return this.FFilterCriteria.OperatorNames;
             }
         }
 
@@ -308,7 +308,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
         {
             get
             {
-                return this.FFilterCritera.OperatorTypes;
+                return this.FFilterCriteria.OperatorTypes;
             }
         }
 

@@ -19,7 +19,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
         /// <summary>
         /// stands for the send to plan control action
         /// </summary>
-        BarButtonDataModel FSendToPlanContorl;
+        BarButtonDataModel FSendToPlanControl;
 
         /// <summary>
         /// stands for the current default action
@@ -53,7 +53,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
             };
 
 
-            this.FSendToPlanContorl = new BarButtonDataModel()
+            this.FSendToPlanControl = new BarButtonDataModel()
             {
                 DisplayName = rcCommon.SendToOptimizeSQLByPlanControl,
                 CommandAction = aSendToPlanControl,                
@@ -69,13 +69,13 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
             }
             else if (TParaComm.Instance.OptimizeWithDefault == "LabBaseline")
             {
-                this.FSendToPlanContorl.DisplayName += C_default;
+                this.FSendToPlanControl.DisplayName += C_default;
             }
 
             // The rewrite item is always added first, so the menu order does not follow which
             // action is the default.
             this.SubItemLinks.Add(this.FSendToRewrite);
-            this.SubItemLinks.Add(this.FSendToPlanContorl);
+            this.SubItemLinks.Add(this.FSendToPlanControl);
 
         }
 
@@ -85,13 +85,13 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
             // repeated events never stack the default suffix.
             if (aDefaultValue == "PM_SQLab")
             {
-                this.FSendToPlanContorl.DisplayName = rcCommon.SendToOptimizeSQLByPlanControl;
+                this.FSendToPlanControl.DisplayName = rcCommon.SendToOptimizeSQLByPlanControl;
                 this.FSendToRewrite.DisplayName = rcCommon.SendToOptimizeSQLBySQLRewrite + C_default;
             }
             else if (aDefaultValue == "LabBaseline")
             {
                 this.FSendToRewrite.DisplayName = rcCommon.SendToOptimizeSQLBySQLRewrite;
-                this.FSendToPlanContorl.DisplayName = rcCommon.SendToOptimizeSQLByPlanControl + C_default;
+                this.FSendToPlanControl.DisplayName = rcCommon.SendToOptimizeSQLByPlanControl + C_default;
             }
         }
 
@@ -125,24 +125,24 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
         /// <summary>
         /// the constructor for the send to optimize sql data model.
         /// </summary>
-        /// <param name="aRewrieComand">the command action for the send to optimize sql</param>
-        public SendToOptimizeToolBarDataModel(ICommand aRewrieComand, ICommand aPlanControlCommand)
-            : base(aRewrieComand, aPlanControlCommand)
+        /// <param name="aRewriteCommand">the command action for the send to optimize sql</param>
+        public SendToOptimizeToolBarDataModel(ICommand aRewriteCommand, ICommand aPlanControlCommand)
+            : base(aRewriteCommand, aPlanControlCommand)
         {
 
             // The base constructor has already run with these arguments by this point, so these
             // checks only repeat its own checks.
-            if (aRewrieComand == null)
-                throw new ArgumentNullException("aRewrieComand is null");
+            if (aRewriteCommand == null)
+                throw new ArgumentNullException("aRewriteCommand is null");
 
             if (aPlanControlCommand == null)
                 throw new ArgumentNullException("aPlanControlCommand is null");
 
-            this.FSendRewriteCommand = aRewrieComand;
+            this.FSendRewriteCommand = aRewriteCommand;
 
             this.FSendPlanControlCommand = aPlanControlCommand;
 
-            this.FChangeOptimizeDefault = new DelegateCommand(ChangeOptimizeDefualt);
+            this.FChangeOptimizeDefault = new DelegateCommand(ChangeOptimizeDefault);
 
             // This subscribes a second handler besides the one from the base constructor, and both
             // run on each change: the base updates the sub-item names and this one updates the
@@ -167,7 +167,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
 
                 this.Hints = C_Hint_Rewrite;
 
-                this.CommandAction = aRewrieComand;
+                this.CommandAction = aRewriteCommand;
 
 
                 this.FSetDefault.DisplayName += rcCommon.SendToOptimizeSQLByPlanControl;
@@ -196,9 +196,9 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
         /// The text is rebuilt from C_SetDefault each time instead of appended, so switching back
         /// and forth does not grow the label.
         /// </summary>
-        void TParaComm_OnOptimizeDefaultChanged(string obj)
+        void TParaComm_OnOptimizeDefaultChanged(string aDefaultValue)
         {
-            if (obj == "PM_SQLab")
+            if (aDefaultValue == "PM_SQLab")
             {
                 this.DisplayName = rcCommon.SendToOptimizeSQLBySQLRewrite;
 
@@ -209,7 +209,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
                 this.FSetDefault.DisplayName = C_SetDefault + rcCommon.SendToOptimizeSQLByPlanControl;
 
             }
-            else if (obj == "LabBaseline")
+            else if (aDefaultValue == "LabBaseline")
             {
 
 
@@ -233,7 +233,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
         /// the button does nothing until the default is one of them. The displayed state then
         /// follows through the change event, not from this method.
         /// </summary>
-        private void ChangeOptimizeDefualt()
+        private void ChangeOptimizeDefault()
         {
             if (TParaComm.Instance.OptimizeWithDefault == "PM_SQLab")
             {
@@ -260,7 +260,7 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.DataModels
             : base(aRewriteCommand, aPlanControlCommand)
         {
             if (aRewriteCommand == null)
-                throw new ArgumentNullException("aRewrieComand is null");
+                throw new ArgumentNullException("aRewriteCommand is null");
 
             if (aPlanControlCommand == null)
                 throw new ArgumentNullException("aPlanControlCommand is null");

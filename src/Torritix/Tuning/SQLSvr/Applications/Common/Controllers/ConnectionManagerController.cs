@@ -156,11 +156,11 @@ namespace  Torritix.Tuning.SQLSvr.Applications.Common.Controllers
                     // be removed.
                     foreach (int index in FConnectionManagerViewModel.Value.SelectedConnProfileIndexes.Cast<int>().OrderByDescending(i => i).ToList())
                     {
-                        ConnectionProfileDataModel conprflDataM = FConnectionManagerViewModel.Value.ConnProfileCollection[index];
+                        ConnectionProfileDataModel connProfileDataM = FConnectionManagerViewModel.Value.ConnProfileCollection[index];
                         // An item leaves the list only when the store reports DONE, so a profile
                         // the store refused stays visible and selected indexes stay in step with
                         // it.
-                        int retVal = TConnectionManager.RemoveConnection(conprflDataM.ConnProfile);
+                        int retVal = TConnectionManager.RemoveConnection(connProfileDataM.ConnProfile);
                         if (retVal == DONE)
                         {
                             FConnectionManagerViewModel.Value.ConnProfileCollection.RemoveAt(index);
@@ -181,10 +181,10 @@ namespace  Torritix.Tuning.SQLSvr.Applications.Common.Controllers
             // IsWorking marks the view busy while the connection and privilege queries run.
             FConnectionManagerViewModel.Value.IsWorking = true;
 
-            ConnectionProfileDataModel profileDaModel = FConnectionDetailController.Value.GetDetailCurrentConnProfileDataModel();
-            ConnectionProfile profile = profileDaModel != null ? profileDaModel.ConnProfile : null;
+            ConnectionProfileDataModel profileDataModel = FConnectionDetailController.Value.GetDetailCurrentConnProfileDataModel();
+            ConnectionProfile profile = profileDataModel != null ? profileDataModel.ConnProfile : null;
             bool IsRefresh = false;
-            if (profileDaModel != null)
+            if (profileDataModel != null)
             {
                 int retVal = TConnectionManager.NewConnection(ref profile, ref FDTProfile);
                 if (retVal == DONE)
@@ -770,41 +770,41 @@ namespace  Torritix.Tuning.SQLSvr.Applications.Common.Controllers
             }
 
             string rtfPath = "";
-            ConnectionPrililegeDataModel privilegesDaModel = FConnectionManagerViewModel.Value.DisplayedConnProfile.PrivilegesDateMode;
-            if (privilegesDaModel != null)
+            ConnectionPrililegeDataModel privilegesDataModel = FConnectionManagerViewModel.Value.DisplayedConnProfile.PrivilegesDateMode;
+            if (privilegesDataModel != null)
             {
 
                 // An empty privilege text or "Not Connected" shows the not-connected help page in
                 // place of the grid.
-                if (string.IsNullOrEmpty(privilegesDaModel.DisplaylPrivileges)
-                    || privilegesDaModel.DisplaylPrivileges == "Not Connected")
+                if (string.IsNullOrEmpty(privilegesDataModel.DisplaylPrivileges)
+                    || privilegesDataModel.DisplaylPrivileges == "Not Connected")
                 {
-                    privilegesDaModel.ShowPrivGridAndSpliterEvenIsSysAdmin = false;
+                    privilegesDataModel.ShowPrivGridAndSpliterEvenIsSysAdmin = false;
                     rtfPath = C_NotConnected;
                     rtfPath = rtfPath.Replace(".htm", "");
                     FConnectionManagerViewModel.Value.DisplayedConnProfile.PrivilegesDateMode.RtfPath = rtfPath;
                 }
-                else if (privilegesDaModel.DisplaylPrivileges == rcCommon.PowerUser)
+                else if (privilegesDataModel.DisplaylPrivileges == rcCommon.PowerUser)
                 {
                     // A power user sees the grid only when ShowPrivileges set the flag (sysadmin
                     // on a standard-edition version, or SQL Azure). Otherwise the power-user help
                     // page is shown.
                     if (FShowPrivGridAndSpliterEvenIsSysAdmin)
                     {
-                        privilegesDaModel.ShowPrivGridAndSpliterEvenIsSysAdmin = true;
+                        privilegesDataModel.ShowPrivGridAndSpliterEvenIsSysAdmin = true;
                     }
                     else
                     {
                         rtfPath = C_PowerUser;
                         rtfPath = rtfPath.Replace(".htm", "");
                         FConnectionManagerViewModel.Value.DisplayedConnProfile.PrivilegesDateMode.RtfPath = rtfPath;
-                        privilegesDaModel.ShowPrivGridAndSpliterEvenIsSysAdmin = false;
+                        privilegesDataModel.ShowPrivGridAndSpliterEvenIsSysAdmin = false;
                     }
                 }
-                else if (privilegesDaModel.DisplaylPrivileges == rcCommon.LimitedUser 
-                    || privilegesDaModel.DisplaylPrivileges == rcCommon.SQLAzureUser)
+                else if (privilegesDataModel.DisplaylPrivileges == rcCommon.LimitedUser 
+                    || privilegesDataModel.DisplaylPrivileges == rcCommon.SQLAzureUser)
                 {
-                    privilegesDaModel.ShowPrivGridAndSpliterEvenIsSysAdmin = true;
+                    privilegesDataModel.ShowPrivGridAndSpliterEvenIsSysAdmin = true;
                 }
             }
         }
@@ -829,7 +829,7 @@ namespace  Torritix.Tuning.SQLSvr.Applications.Common.Controllers
         /// This returns null when the view does not implement IConnectionManagerView. Otherwise it
         /// returns the close result recorded once the modal dialog has closed.
         /// </summary>
-        public bool? ShowDialog(bool aIsShowSelectBotton)
+        public bool? ShowDialog(bool aIsShowSelectButton)
         {
             bool? retVal = null;
             IConnectionManagerView dView = FConnectionManagerViewModel.Value.View as IConnectionManagerView;
@@ -840,7 +840,7 @@ namespace  Torritix.Tuning.SQLSvr.Applications.Common.Controllers
 
                 // The Select button appears only when the caller asks for a selection, not for
                 // plain profile management.
-                if (aIsShowSelectBotton)
+                if (aIsShowSelectButton)
                 {
                     FConnectionManagerViewModel.Value.SelectButtonVisibility = Visibility.Visible;
                 }

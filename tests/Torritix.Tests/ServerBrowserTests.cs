@@ -116,6 +116,18 @@ namespace Torritix.Tests
                     Assert.True(view.Closed);
                     Assert.Contains("localhost", detail.ConnProfileServerCollection);
                 });
+                // Reopened on the cached results, the first server the list shows starts selected.
+                InBrowser(lHost, (browser, view, detail) =>
+                {
+                    lock (SynchronizationService.UI)
+                    {
+                        Assert.Equal("localhost", browser.SelectedServer.ServerName);
+                        Assert.True(browser.SelectBtnActive);
+                        browser.UpdateConnectionProfilerCommand.Execute(null);
+                    }
+                    Assert.Contains("localhost", detail.ConnProfileServerCollection);
+                    Assert.DoesNotContain("ARCHIVE-SQL", detail.ConnProfileServerCollection);
+                });
                 Assert.Contains("browser", lHost.ShownDialogs);
             }
         }

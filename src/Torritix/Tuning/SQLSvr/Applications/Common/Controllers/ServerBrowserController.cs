@@ -704,10 +704,10 @@ namespace Torritix.Tuning.SQLSvr.Applications.Common.Controllers
                 this.FConnectionServerBrowserViewMode.Value.RefleshBtnCaption = rcCommon.ServerBroswerRefreshButtonText;
                 this.FConnectionServerBrowserViewMode.Value.StatusBarVisible = true;
                 this.FConnectionServerBrowserViewMode.Value.ActiveSerivesVisible = true;
-                // The first cached server starts out selected, so the select button is enabled
-                // straight away.
-                this.FConnectionServerBrowserViewMode.Value.SelectedServer = list.List[0];
-                this.FConnectionServerBrowserViewMode.Value.SelectBtnActive = true;
+                // The first cached server that the filter shows starts out selected, and the
+                // select button is enabled only when there is one.
+                this.FConnectionServerBrowserViewMode.Value.SelectedServer = list.List.FirstOrDefault(m => IsMatchAllFilterRules(m.ServerName, m.IPAddress, m.DomainName));
+                this.FConnectionServerBrowserViewMode.Value.SelectBtnActive = this.FConnectionServerBrowserViewMode.Value.SelectedServer != null;
                 FConnectionServerBrowserViewMode.Value.ProgressBarVisible = false;
                 foreach (ServerBrowserDataModel model in list.List)
                 {
